@@ -299,9 +299,9 @@ public partial class MPFSGen
                     int idatLen = idat.Length;
                     int fatLen = fat.Length;
                     // Upper-bound buffer size: each byte becomes "0xNN," (5 chars), each 16-byte
-                    // row adds a CR LF TAB (3 chars), and each 1024-byte block of data may add a
-                    // split-array footer; the buffer is trimmed to ptr afterwards.
-                    Array.Resize(ref data, (idatLen / 1024) * 34 + ((len + fatLen + idatLen + 6) * 5 + offset + (fatLen / 16 + idatLen / 16 + len / 16) * 3));
+                    // row adds a CR LF TAB (3 chars), and each 1024-byte block of data, the first one
+                    // included, adds a split-array footer; the buffer is trimmed to ptr afterwards.
+                    Array.Resize(ref data, (idatLen / 1024 + 1) * 34 + ((len + fatLen + idatLen + 6) * 5 + offset + (fatLen / 16 + idatLen / 16 + len / 16) * 3));
 
                     for (i = 0; i < fat.Length; i++)
                     {
@@ -601,7 +601,8 @@ public partial class MPFSGen
         vars = new String[0];
         curUsed = new bool[0];
         oldUsed = new bool[0];
-        if (!File.Exists(fileName))
+        // File.Exists ignores MONO_IOMAP, so a "\\" join is looked up with this system's separator.
+        if (!File.Exists(fileName.Replace('\\', Path.DirectorySeparatorChar)))
             return;
         StreamReader sr = new StreamReader(fileName);
         String s = sr.ReadToEnd();
