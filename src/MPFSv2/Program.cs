@@ -56,26 +56,6 @@ internal static class Program
         string projectDir = args[argCount - 2];
         string outputFile = args[argCount - 1];
 
-        if (!Directory.Exists(sourceDir))
-        {
-            ShowError("The specified source directory does not exist:\n" + sourceDir);
-            return 0;
-        }
-        if (!Directory.Exists(projectDir))
-        {
-            ShowError("The specified project directory does not exist:\n" + projectDir);
-            return 0;
-        }
-        // This is a plain substring test, so a project path that merely starts with the source
-        // path text is also rejected.
-        if (projectDir.Contains(sourceDir))
-        {
-            ShowError("The project directory is located in the source directory.  The generator \n" +
-                "cannot run if the image is to be output in the source directory.  Please \n" +
-                "select thebase project directory before continuing.");
-            return 0;
-        }
-
         MPFSTarget target = MPFSTarget.BIN;
         MPFSVer version = MPFSVer.MPFS2;
         // -1 means "not given", so the classic BIN default of 64 can be applied only when no
@@ -138,6 +118,38 @@ internal static class Program
             }
         }
 
+        Generate(sourceDir, projectDir, outputFile, target, version, reserve, htmlTypes, noGzipTypes,
+            out string log);
+        return 0;
+    }
+
+    // The checks and the generation steps that the console and Form1 both run: the image is
+    // written into projectDir, and for MPFS2 the HTTPPrint files when the variables changed.
+    internal static Progress.State Generate(string sourceDir, string projectDir, string outputFile,
+        MPFSTarget target, MPFSVer version, int reserve, string htmlTypes, string noGzipTypes,
+        out string log)
+    {
+        log = "";
+        if (!Directory.Exists(sourceDir))
+        {
+            ShowError("The specified source directory does not exist:\n" + sourceDir);
+            return Progress.State.CANCEL;
+        }
+        if (!Directory.Exists(projectDir))
+        {
+            ShowError("The specified project directory does not exist:\n" + projectDir);
+            return Progress.State.CANCEL;
+        }
+        // This is a plain substring test, so a project path that merely starts with the source
+        // path text is also rejected.
+        if (projectDir.Contains(sourceDir))
+        {
+            ShowError("The project directory is located in the source directory.  The generator \n" +
+                "cannot run if the image is to be output in the source directory.  Please \n" +
+                "select thebase project directory before continuing.");
+            return Progress.State.CANCEL;
+        }
+
         // Reserved space only applies to classic BIN images
         if (version == MPFSVer.Classic && target == MPFSTarget.BIN)
         {
@@ -176,7 +188,8 @@ internal static class Program
             generator.writeHTTPIdx(projectDir + "\\HTTPPrint.idx");
         }
 
-        return 0;
+        log = generator.getLog();
+        return Progress.State.COMPLETE;
     }
 }
 }
