@@ -890,9 +890,8 @@ public partial class MPFSGen
             ln += files[i].fileName.Length;
             table.CopyTo(data, ln);
             ln += table.Length;
-            // Four hex digits of the file index, matching the MPFS_%04x names the FAT refers to;
-            // only bits 0 to 19 are read, in steps that skip bits 12 to 15.
-            data[ln++] = (byte)hex[(i >> 16) & 0x0F];
+            // Four hex digits of the file index, matching the MPFS_%04x names the FAT refers to.
+            data[ln++] = (byte)hex[(i >> 12) & 0x0F];
             data[ln++] = (byte)hex[(i >> 8) & 0x0F];
             data[ln++] = (byte)hex[(i >> 4) & 0x0F];
             data[ln++] = (byte)hex[i & 0x0F];
@@ -958,7 +957,7 @@ public partial class MPFSGen
             ln += files[i].fileName.Length;
             strExit.CopyTo(data, ln);
             ln += strExit.Length;
-            x3 = (i >> 16) & 0x0F;
+            x3 = (i >> 12) & 0x0F;
             data[ln++] = (byte)hex[x3];
             x2 = (i >> 8) & 0x0F;
             data[ln++] = (byte)hex[x2];

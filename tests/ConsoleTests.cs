@@ -129,16 +129,37 @@ public class ConsoleTests : IDisposable
     }
 
     [Theory]
-    [InlineData("/c18", "\\{ 0x00, (MPFS_[0-9a-f]{4})", "static ROM unsigned char {0}[] =")]
-    [InlineData("/asm30", "paddr\\(_(MPFS_[0-9a-f]{4})\\)", "\r\n_{0}:")]
+    [InlineData("/c18", "\\{ 0x00, (MPFS_[0-9a-f]{4})", "static ROM unsigned char (MPFS_[0-9a-f]{4})\\[\\]")]
+    [InlineData("/asm30", "paddr\\(_(MPFS_[0-9a-f]{4})\\)", "\r\n_(MPFS_[0-9a-f]{4}):")]
     public void ClassicSourceArraysMatchTheirFatNames(string option, string reference, string definition)
     {
+        // Past file 4096 the names' first hex digit is in use.
+        for (int i = 4; i < 4100; i++)
+            site.Write("f" + i + ".txt", "x");
         Assert.Equal(0, site.Run("/classic", option));
         string text = site.Text("image");
-        MatchCollection refs = Regex.Matches(text, reference);
-        Assert.Equal(4, refs.Count);
-        foreach (Match m in refs)
-            Assert.Contains(string.Format(definition, m.Groups[1].Value), text);
+        string[] refs = Names(text, reference);
+        Assert.Equal(4100, refs.Length);
+        Assert.Equal(refs, Names(text, definition));
+    }
+
+    static string[] Names(string text, string pattern)
+    {
+        MatchCollection found = Regex.Matches(text, pattern);
+        string[] names = new string[found.Count];
+        for (int i = 0; i < names.Length; i++)
+            names[i] = found[i].Groups[1].Value;
+        Array.Sort(names);
+        return names;
+    }
+
+    [Fact]
+    public void SiblingProjectFolderWhoseNameStartsWithTheSourceIsAccepted()
+    {
+        site.Project = site.Web + "project";
+        Directory.CreateDirectory(site.Project);
+        Assert.Equal(0, site.Run());
+        Assert.Equal("MPFS", Encoding.ASCII.GetString(site.Image, 0, 4));
     }
 
     [Fact]

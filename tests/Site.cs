@@ -8,12 +8,13 @@ public class Site
 {
     public readonly string Root = Path.Combine(Path.GetTempPath(), "mpfs2-" + Guid.NewGuid().ToString("N"));
     public string Web { get { return Path.Combine(Root, "web"); } }
-    public string Project { get { return Path.Combine(Root, "project"); } }
+    public string Project;
 
     public const string Page = "<p>~hello~ ~led(1,2)~ ~~ ~inc:header.inc~ ~ 5 ~not valid~ ~hello~</p>";
 
     public Site()
     {
+        Project = Path.Combine(Root, "project");
         Directory.CreateDirectory(Path.Combine(Web, "sub"));
         Directory.CreateDirectory(Project);
         Write("index.htm", Page);

@@ -28,6 +28,11 @@ internal static class Program
         MessageBox.Show(message, ConsoleErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
     }
 
+    static string FullDir(string dir)
+    {
+        return Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+    }
+
     [STAThread]
     static int Main(string[] args)
     {
@@ -45,9 +50,7 @@ internal static class Program
         if (argCount < 3)
         {
             ShowError(UsageText);
-            // Every exit path returns 0, so callers cannot tell failure from success by the exit
-            // code.
-            return 0;
+            return 1;
         }
 
         // The last three arguments are always the positional ones, so options must come first; the
@@ -98,9 +101,11 @@ internal static class Program
                     // Options that take a value consume the next argument, so a value-taking
                     // option placed last reads into the positional arguments.
                     i++;
-                    // A non-numeric value makes Convert.ToInt32 throw instead of showing the usage
-                    // text.
-                    reserve = Convert.ToInt32(args[i]);
+                    if (!int.TryParse(args[i], out reserve))
+                    {
+                        ShowError(UsageText);
+                        return 1;
+                    }
                     break;
                 case "/html":
                 case "/h":
@@ -114,13 +119,12 @@ internal static class Program
                     break;
                 default:
                     ShowError("The command-line option \"" + option + "\" was not recognized.");
-                    return 0;
+                    return 1;
             }
         }
 
-        Generate(sourceDir, projectDir, outputFile, target, version, reserve, htmlTypes, noGzipTypes,
-            out string log);
-        return 0;
+        return Generate(sourceDir, projectDir, outputFile, target, version, reserve, htmlTypes,
+            noGzipTypes, out string log) == Progress.State.COMPLETE ? 0 : 1;
     }
 
     // The checks and the generation steps that the console and Form1 both run: the image is
@@ -140,9 +144,9 @@ internal static class Program
             ShowError("The specified project directory does not exist:\n" + projectDir);
             return Progress.State.CANCEL;
         }
-        // This is a plain substring test, so a project path that merely starts with the source
-        // path text is also rejected.
-        if (projectDir.Contains(sourceDir))
+        // Full paths, each ending in a separator, so a sibling such as "webproject" beside "web"
+        // is not taken for a folder inside it.
+        if (FullDir(projectDir).StartsWith(FullDir(sourceDir), StringComparison.Ordinal))
         {
             ShowError("The project directory is located in the source directory.  The generator \n" +
                 "cannot run if the image is to be output in the source directory.  Please \n" +
