@@ -67,8 +67,8 @@ public partial class MPFSGen
     {
         ASCIIEncoding ascii = new ASCIIEncoding();
         DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        int recLen = (int)addrMode * 2 + 14;
-        byte[] fat = new byte[8 + files.Length * (recLen + 2)];
+        // The size that getMPFS counts as mpfsSize.
+        byte[] fat = new byte[((int)addrMode + 8) * files.Length * 2 + 8];
 
         // Header: "MPFS", format version 2.1, the file count.
         ascii.GetBytes("MPFS").CopyTo(fat, 0);
