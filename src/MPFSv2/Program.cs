@@ -98,8 +98,8 @@ internal static class Program
                     break;
                 case "/reserve":
                 case "/r":
-                    // Options that take a value consume the next argument, so a value-taking
-                    // option placed last reads into the positional arguments.
+                    // Options that take a value consume the next argument, which must come before
+                    // the positional arguments.
                     i++;
                     if (!int.TryParse(args[i], out reserve))
                     {
@@ -120,6 +120,12 @@ internal static class Program
                 default:
                     ShowError("The command-line option \"" + option + "\" was not recognized.");
                     return 1;
+            }
+            // A value-taking option placed last has read a positional argument as its value.
+            if (i >= argCount - 3)
+            {
+                ShowError(UsageText);
+                return 1;
             }
         }
 
