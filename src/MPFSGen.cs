@@ -694,25 +694,21 @@ public partial class MPFSGen
     {
         int ptr;
         byte[] fat;
-        int addr, i;
+        int i;
 
-        MPFSFileRecord[] fs = files;
-        int x = fs.Length;
         // Each v1 FAT entry is a flag byte, an addrMode-byte address and a 12-byte name, i.e.
         // addrMode+13 bytes; the extra entry is the END OF FAT terminator.
-        int y = ((int)addrMode + 13) * (x + 1);
-        int data = reservedSpace + y;
-        for (i = 0; i < fs.Length; i++)
+        int fatSize = ((int)addrMode + 13) * (files.Length + 1);
+        int address = reservedSpace + fatSize;
+        for (i = 0; i < files.Length; i++)
         {
-            fs[i].locData = data;
-            fs = files;
+            files[i].locData = address;
             // Each file's data is followed by a terminator byte and an addrMode-byte invalid
             // address, hence the +addrMode+1.
-            data += fs[i].data.Length + (int)addrMode + 1;
+            address += files[i].data.Length + (int)addrMode + 1;
         }
 
-        fat = new byte[y];
-        addr = 0;
+        fat = new byte[fatSize];
         ptr = 0;
 
         for (i = 0; i < files.Length; i++)
@@ -720,14 +716,7 @@ public partial class MPFSGen
             fat[ptr] = 0;
             ptr++;
 
-            int Data = files[i].locData;
-            addr = (int)addrMode;
-            byte[] bA = new byte[addr];
-            for (int i2 = 0; i2 < addr; i2++)
-            {
-                bA[i2] = (byte)(Data >> i2 * 8);
-            }
-            bA.CopyTo(fat, ptr);
+            getAddress(files[i].locData).CopyTo(fat, ptr);
             ptr += (int)addrMode;
 
             String s = files[i].fileName.ToUpper();
@@ -735,26 +724,16 @@ public partial class MPFSGen
             // Names are cut or space-padded to exactly 12 bytes so every entry has the same width.
             if (s.Length > 12)
                 s = s.Substring(0, 12);
-            UTF8Encoding names = new UTF8Encoding();
-            names.GetBytes(s.PadRight(12)).CopyTo(fat, ptr);
+            Encoding.UTF8.GetBytes(s.PadRight(12)).CopyTo(fat, ptr);
             ptr += 12;
         }
         fat[ptr] = 4;
         ptr++;
         // -1 shifted right keeps all bits set, so every address byte of the terminator entry is
         // 0xFF.
-        int val = -1;
-        int size = (int)addrMode;
-        byte[] bB = new byte[size];
-
-        for (int i2 = 0; i2 < size; i2++)
-        {
-            bB[i2] = (byte)(val >> (i2 * 8));
-        }
-        bB.CopyTo(fat, ptr);
+        getAddress(-1).CopyTo(fat, ptr);
         ptr += (int)addrMode;
-        UTF8Encoding names2 = new UTF8Encoding();
-        names2.GetBytes("END OF FAT  ").CopyTo(fat, ptr);
+        Encoding.UTF8.GetBytes("END OF FAT  ").CopyTo(fat, ptr);
 
         return fat;
     }
