@@ -811,11 +811,10 @@ public partial class MPFSGen
         int i;
         byte[] data = new byte[0];
 
-        MPFSFileRecord[] fr = files;
-        for (i = 0; i < fr.Length; i++)
+        for (i = 0; i < files.Length; i++)
         {
             int oldlen = data.Length;
-            Array.Resize(ref data, data.Length + fr[i].data.Length + 5);
+            Array.Resize(ref data, data.Length + files[i].data.Length + 5);
             files[i].data.CopyTo(data, oldlen);
             // Each file is followed by 0x04 and four 0xFF bytes; the size of this trailer must
             // match the addrMode+1 step assumed in getFATv1BIN.
