@@ -900,7 +900,7 @@ public partial class MPFSGen
 
     private byte[] getDatav1ASM30()
     {
-        int i, x1, x2, x3, x4, ln;
+        int i, digit3, digit2, digit1, digit0, ln;
         byte[] data = null;
         int length = 0;
 
@@ -933,26 +933,26 @@ public partial class MPFSGen
             ln += files[i].fileName.Length;
             strExit.CopyTo(data, ln);
             ln += strExit.Length;
-            x3 = (i >> 12) & 0x0F;
-            data[ln++] = (byte)hex[x3];
-            x2 = (i >> 8) & 0x0F;
-            data[ln++] = (byte)hex[x2];
-            x1 = (i >> 4) & 0x0F;
-            data[ln++] = (byte)hex[x1];
-            x4 = i & 0x0F;
-            data[ln++] = (byte)hex[x4];
+            digit3 = (i >> 12) & 0x0F;
+            data[ln++] = (byte)hex[digit3];
+            digit2 = (i >> 8) & 0x0F;
+            data[ln++] = (byte)hex[digit2];
+            digit1 = (i >> 4) & 0x0F;
+            data[ln++] = (byte)hex[digit1];
+            digit0 = i & 0x0F;
+            data[ln++] = (byte)hex[digit0];
             strPrevent.CopyTo(data, ln);
             ln += strPrevent.Length;
-            data[ln++] = (byte)hex[x3];
-            data[ln++] = (byte)hex[x2];
-            data[ln++] = (byte)hex[x1];
-            data[ln++] = (byte)hex[x4];
+            data[ln++] = (byte)hex[digit3];
+            data[ln++] = (byte)hex[digit2];
+            data[ln++] = (byte)hex[digit1];
+            data[ln++] = (byte)hex[digit0];
             mpfsName.CopyTo(data, ln);
             ln += mpfsName.Length;
-            data[ln++] = (byte)hex[x3];
-            data[ln++] = (byte)hex[x2];
-            data[ln++] = (byte)hex[x1];
-            data[ln++] = (byte)hex[x4];
+            data[ln++] = (byte)hex[digit3];
+            data[ln++] = (byte)hex[digit2];
+            data[ln++] = (byte)hex[digit1];
+            data[ln++] = (byte)hex[digit0];
             data[ln++] = 58; //:
             for (int j = 0; j < files[i].data.Length; j++)
             {
@@ -972,10 +972,10 @@ public partial class MPFSGen
             }
             MPFS_ETX.CopyTo(data, ln);
             ln += MPFS_ETX.Length;
-            data[ln++] = (byte)hex[x3];
-            data[ln++] = (byte)hex[x2];
-            data[ln++] = (byte)hex[x1];
-            data[ln++] = (byte)hex[x4];
+            data[ln++] = (byte)hex[digit3];
+            data[ln++] = (byte)hex[digit2];
+            data[ln++] = (byte)hex[digit1];
+            data[ln++] = (byte)hex[digit0];
             data[ln++] = 58; //:
         }
 
