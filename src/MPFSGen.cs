@@ -662,7 +662,7 @@ public partial class MPFSGen
 
         byte cur;
 
-        FileStream fs = new FileStream(fileName, System.IO.FileMode.Open);
+        FileStream fs = new FileStream(fileName, FileMode.Open);
         ctr = 0;
         br = new BinaryReader(fs);
         data = new byte[(int)(br.BaseStream.Length * 2)];
@@ -682,7 +682,7 @@ public partial class MPFSGen
 
     private byte[] parseFilev2(String fileName)
     {
-        FileStream fs = new FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
+        FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
         byte[] data = new byte[fs.Length];
         fs.Read(data, 0, data.Length);
         fs.Close();
@@ -1001,15 +1001,14 @@ public partial class MPFSGen
                 if ((!files[i].hasIndex) && (!files[i].isIndex) && (files[i].isGZIPable))
                 {
                     ms = new MemoryStream();
-                    gs = new GZipStream(ms, System.IO.Compression.CompressionMode.Compress, true);
-                    byte[] readdata = files[i].data;
-                    gs.Write(readdata, 0, readdata.Length);
+                    gs = new GZipStream(ms, CompressionMode.Compress, true);
+                    gs.Write(files[i].data, 0, files[i].data.Length);
                     gs.Flush();
                     gs.Close();
 
                     if (ms.Length < files[i].data.Length)
                     {
-                        log += "    gzipped:\t" + (100 - (int)(ms.Length * 100 / (long)(files[i].data.Length))) + "%\t" + files[i].fileName + "\r\n";
+                        log += "    gzipped:\t" + (100 - (int)(ms.Length * 100 / files[i].data.Length)) + "%\t" + files[i].fileName + "\r\n";
                         files[i].data = new byte[(int)ms.Length];
                         ms.Position = 0;
                         ms.Read(files[i].data, 0, (int)ms.Length);
