@@ -478,18 +478,18 @@ public partial class MPFSGen
             // per comma-separated argument.
             if (!vars[i].Contains("inc:") && curUsed[i])
             {
-                int x = vars[i].IndexOf('(');
+                int paren = vars[i].IndexOf('(');
                 String varName = "";
                 String suffix = "";
-                if (x == -1)
+                if (paren == -1)
                 {
                     varName = vars[i];
                     suffix = "()";
                 }
                 else
                 {
-                    varName = vars[i].Substring(0, x);
-                    suffix = vars[i].Substring(x);
+                    varName = vars[i].Substring(0, paren);
+                    suffix = vars[i].Substring(paren);
                 }
 
                 int j;
