@@ -365,10 +365,10 @@ public partial class MPFSGen
                         data[ptr++] = 44;
                     }
                     // The final "0x00" absorbs the trailing comma left by the last element.
-                    String FooterString2 = "0x00\r\n};\r\n\r\n";
-                    Array.Resize(ref data, footer.Length + ptr + FooterString2.Length);
-                    ascii.GetBytes(FooterString2).CopyTo(data, ptr);
-                    footer.CopyTo(data, FooterString2.Length + ptr);
+                    String lastArrayEnd = "0x00\r\n};\r\n\r\n";
+                    Array.Resize(ref data, footer.Length + ptr + lastArrayEnd.Length);
+                    ascii.GetBytes(lastArrayEnd).CopyTo(data, ptr);
+                    footer.CopyTo(data, lastArrayEnd.Length + ptr);
                     break;
                 case MPFSTarget.ASM30:
                     data = new byte[header.Length];
@@ -438,10 +438,10 @@ public partial class MPFSGen
                         data[ptr++] = (byte)hex[idat[i] >> 4 & 0x0F];
                         data[ptr++] = (byte)hex[idat[i] >> 0 & 0x0F];
                     }
-                    String FooterString3 = "\r\n";
-                    Array.Resize(ref data, footer.Length + ptr + FooterString3.Length);
-                    ascii.GetBytes(FooterString3).CopyTo(data, ptr);
-                    footer.CopyTo(data, FooterString3.Length + ptr);
+                    String lastRowEnd = "\r\n";
+                    Array.Resize(ref data, footer.Length + ptr + lastRowEnd.Length);
+                    ascii.GetBytes(lastRowEnd).CopyTo(data, ptr);
+                    footer.CopyTo(data, lastRowEnd.Length + ptr);
                     break;
             }
         }
