@@ -130,7 +130,7 @@ internal static class Program
         }
 
         return Generate(sourceDir, projectDir, outputFile, target, version, reserve, htmlTypes,
-            noGzipTypes, out string log) == Progress.State.COMPLETE ? 0 : 1;
+            noGzipTypes, out _) == Progress.State.COMPLETE ? 0 : 1;
     }
 
     // The checks and the generation steps that the console and Form1 both run: the image is
